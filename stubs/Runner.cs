@@ -38,7 +38,7 @@ namespace StandIn
                 float now = (float)clock.Elapsed.TotalSeconds;
                 Time.deltaTime = now - Time.time;
                 Time.time = now;
-                while (dragged == null && now >= busyUntil && commands.TryDequeue(out var command))
+                while (now >= busyUntil && commands.TryDequeue(out var command))
                     if (!Command(command.Trim())) { PhotonNetwork.Disconnect(); return; }
                 PhotonNetwork.Dispatch();
                 Drag();
@@ -67,6 +67,7 @@ namespace StandIn
                         break;
                     case "click": Click(Find(a[1]), a.Contains("right"), a.Skip(2).Where(s => int.TryParse(s, out _)).Select(int.Parse).DefaultIfEmpty(1).First()); break;
                     case "drag":
+                        Drag(true);
                         dragged = Find(a[1]);
                         dragFrom = dragged.transform.position.x;
                         dragTo = float.Parse(a[2]);
@@ -110,10 +111,10 @@ namespace StandIn
         }
 
         // Moves the pointer to x over about half a second, OnMouseDrag every frame, then releases.
-        static void Drag()
+        static void Drag(bool finish = false)
         {
             if (dragged == null) return;
-            float t = Mathf.Clamp01((Time.time - dragStart) / 0.5f);
+            float t = finish ? 1f : Mathf.Clamp01((Time.time - dragStart) / 0.5f);
             var p = Input.mousePosition;
             Input.mousePosition = new Vector3(Mathf.Lerp(dragFrom, dragTo, t), p.y, p.z);
             if (dragged.activeInHierarchy) SendAll(dragged, "OnMouseDrag");

@@ -61,7 +61,7 @@ public sealed class Client : IDisposable
     public void WaitLog(string text, int seconds = 15)
     {
         for (var sw = Stopwatch.StartNew(); !Log.Contains(text); Thread.Sleep(50))
-            if (sw.Elapsed.TotalSeconds > seconds) Assert.Fail($"no '{text}' in log:\n{Log}");
+            if (sw.Elapsed.TotalSeconds > seconds) Assert.Fail($"no '{text}' in log:\n{Log[^Math.Min(Log.Length, 2000)..]}");
     }
 
     public string Show()
@@ -78,26 +78,42 @@ public sealed class Client : IDisposable
         throw new TimeoutException("show did not answer");
     }
 
-    // The display line of the active object NAME, or null.
-    public string Line(string name) =>
-        Show().Split('\n').FirstOrDefault(l => l.TrimStart().StartsWith(name + " "));
+    // The display lines of the active object NAME and its children, or null.
+    public string Line(string name) => Block(Show(), name);
 
-    // Polls the display until NAME's line satisfies the condition, and returns it.
-    public string Until(string name, Func<string, bool> condition, int seconds = 10)
+    public static string Block(string display, string name)
     {
-        string line = null;
+        var lines = display.Split('\n');
+        int i = Array.FindIndex(lines, l => l.TrimStart().StartsWith(name + " "));
+        if (i < 0) return null;
+        int indent = lines[i].Length - lines[i].TrimStart().Length;
+        return string.Join("\n", lines.Skip(i).TakeWhile((l, k) => k == 0 || l.Length - l.TrimStart().Length > indent));
+    }
+
+    // Polls the whole display until it satisfies the condition, and returns it.
+    public string Wait(Func<string, bool> condition, int seconds = 10)
+    {
+        string display = null;
         for (var sw = Stopwatch.StartNew(); sw.Elapsed.TotalSeconds < seconds; Thread.Sleep(100))
-            if (condition(line = Line(name))) return line;
-        Assert.Fail($"{name}: condition not met; last: {line ?? "(not shown)"}");
+            if (condition(display = Show())) return display;
+        Assert.Fail($"condition not met; last display:\n{display}");
         return null;
     }
+
+    // Polls the display until NAME's lines satisfy the condition, and returns them.
+    public string Until(string name, Func<string, bool> condition, int seconds = 10) =>
+        Block(Wait(d => condition(Block(d, name)), seconds), name);
 
     public string Until(string name, string contains, int seconds = 10) => Until(name, l => l != null && l.Contains(contains), seconds);
 
     public void Gone(string name) => Until(name, l => l == null);
 
-    public static float Num(string line, string key) =>
-        float.Parse(Regex.Match(line, Regex.Escape(key) + @"=(-?[\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
+    // The value KEY= on the first line of BLOCK that starts with NAME (the block's own line when NAME is null).
+    public static float Num(string block, string key, string name = null) =>
+        float.Parse(Regex.Match(block.Split('\n').First(l => name == null || l.TrimStart().StartsWith(name + " ")),
+            Regex.Escape(key) + @"=(-?[\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
+
+    public static string Sub(string block, string name) => block.Split('\n').First(l => l.TrimStart().StartsWith(name + " "));
 
     public void Dispose()
     {
