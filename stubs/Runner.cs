@@ -38,12 +38,12 @@ namespace StandIn
                 float now = (float)clock.Elapsed.TotalSeconds;
                 Time.deltaTime = now - Time.time;
                 Time.time = now;
-                while (now >= busyUntil && commands.TryDequeue(out var command))
-                    if (!Command(command.Trim())) { PhotonNetwork.Disconnect(); return; }
                 PhotonNetwork.Dispatch();
                 Drag();
                 Engine.Frame();
                 Input.down.Clear();
+                while (now >= busyUntil && commands.TryDequeue(out var command))
+                    if (!Command(command.Trim())) { PhotonNetwork.Disconnect(); return; }
                 Thread.Sleep(Math.Max(1, 16 - (int)((clock.Elapsed.TotalSeconds - now) * 1000)));
             }
         }
