@@ -84,7 +84,7 @@ public sealed class Client : IDisposable
     public static string Block(string display, string name)
     {
         var lines = display.Split('\n');
-        int i = Array.FindIndex(lines, l => l.TrimStart().StartsWith(name + " "));
+        int i = Array.FindIndex(lines, l => l.TrimStart().StartsWith(name + " x="));
         if (i < 0) return null;
         int indent = lines[i].Length - lines[i].TrimStart().Length;
         return string.Join("\n", lines.Skip(i).TakeWhile((l, k) => k == 0 || l.Length - l.TrimStart().Length > indent));
@@ -113,7 +113,7 @@ public sealed class Client : IDisposable
         float.Parse(Regex.Match(block.Split('\n').First(l => name == null || l.TrimStart().StartsWith(name + " ")),
             Regex.Escape(key) + @"=(-?[\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
 
-    public static string Sub(string block, string name) => block.Split('\n').First(l => l.TrimStart().StartsWith(name + " "));
+    public static string Sub(string block, string name) => block.Split('\n').First(l => l.TrimStart().StartsWith(name + " x="));
 
     public void Dispose()
     {
