@@ -34,6 +34,7 @@ public sealed class Room : IDisposable
     {
         foreach (var c in clients) c.Dispose();
         relay.Stop();
+        try { Directory.Delete(Dir, true); } catch (IOException) { }
     }
 }
 
