@@ -91,7 +91,7 @@ namespace Photon.Pun
 
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
-            var call = new object[] { PhotonNetwork.RpcEvent, ViewID, methodName, parameters };
+            var call = Call(methodName, parameters);
             switch (target)
             {
                 case RpcTarget.MasterClient when !PhotonNetwork.IsMasterClient:
@@ -108,8 +108,10 @@ namespace Photon.Pun
         public void RPC(string methodName, Player targetPlayer, params object[] parameters)
         {
             if (targetPlayer.IsLocal) PhotonNetwork.Execute(this, methodName, parameters);
-            else PhotonNetwork.Send(new object[] { PhotonNetwork.RpcEvent, ViewID, methodName, parameters }, targetPlayer.ActorNumber);
+            else PhotonNetwork.Send(Call(methodName, parameters), targetPlayer.ActorNumber);
         }
+
+        object[] Call(string methodName, object[] parameters) => new object[] { PhotonNetwork.RpcEvent, ViewID, methodName, parameters };
     }
 
     public static class PhotonNetwork

@@ -109,9 +109,9 @@ public sealed class Client : IDisposable
 
     public void Gone(string name) => Until(name, l => l == null);
 
-    // The value KEY= on the first line of BLOCK that starts with NAME (the block's own line when NAME is null).
+    // The value KEY= on the first line of BLOCK that starts with NAME (or on its own first line).
     public static float Num(string block, string key, string name = null) =>
-        float.Parse(Regex.Match(block.Split('\n').First(l => name == null || l.TrimStart().StartsWith(name + " ")),
+        float.Parse(Regex.Match(name == null ? block.Split('\n')[0] : Sub(block, name),
             Regex.Escape(key) + @"=(-?[\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
 
     public static string Sub(string block, string name) => block.Split('\n').First(l => l.TrimStart().StartsWith(name + " x="));
