@@ -74,7 +74,7 @@ public class ActionGenerateDailogNode : MonoBehaviourPun
         int localPlayerID = PhotonNetwork.LocalPlayer.ActorNumber;
         int creatorID; // 生成した人
 
-        if (GetJoinedChannelCount(localPlayerID) > Parameter.joinableChannelLimit)
+        if (GetJoinedChannelCount(localPlayerID) >= Parameter.joinableChannelLimit)
         {
             Debug.Log("多重参与制限により新しい対話場を生成できません");
             return;

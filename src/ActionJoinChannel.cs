@@ -103,7 +103,7 @@ public class ActionJoinChannel : MonoBehaviourPun, IPunInstantiateMagicCallback
         int P = GetJoinedPlayerCount(dialogID);
         float E = Parameter.engagement[localPlayerID, dialogID];
 
-        if (J > Parameter.joinableChannelLimit || P > Parameter.joinablePlayerLimitPerChannel)
+        if (J >= Parameter.joinableChannelLimit || P >= Parameter.joinablePlayerLimitPerChannel)
         {
             if (E == 0)
             {

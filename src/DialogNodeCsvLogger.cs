@@ -73,7 +73,7 @@ public class DialogNodeCsvLogger : MonoBehaviourPun, IPunInstantiateMagicCallbac
             header += $",{p}";
         }
 
-        File.WriteAllText(path, header + Environment.NewLine);
+        if (!File.Exists(path)) File.WriteAllText(path, header + Environment.NewLine);
 
         while (true)
         {

@@ -209,6 +209,7 @@ public class DialogNodePositionManager : MonoBehaviourPun, IPunInstantiateMagicC
     private void OnMouseUp()
     {
         CancelInvoke("HoldNode");
+        isHolding = false;
 
         ReleaseNode();
     }

@@ -165,7 +165,7 @@ public class PlayerNodeAudioManager : MonoBehaviourPun
 
     private float CalcPan(int dialogID)
     {
-        if (!dialogNode)
+        if (!dialogNode || dialogNode.name != "D_" + dialogID.ToString())
         {
             dialogNode = GameObject.Find("D_" + dialogID.ToString());
         }

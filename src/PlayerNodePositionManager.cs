@@ -248,6 +248,7 @@ public class PlayerNodePositionManager : MonoBehaviourPun
     private void OnMouseUp()
     {
         CancelInvoke("HoldNode");
+        isHolding = false;
         ReleaseNode();
 
         // Uppersideにドラッグしたら、ターゲットの周りに移動する

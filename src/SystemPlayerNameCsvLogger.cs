@@ -61,7 +61,7 @@ public class SystemPlayerNameCsvLogger : MonoBehaviour
             header += $",{i}";
         }
 
-        File.WriteAllText(filePath, header + Environment.NewLine, utf8Bom);
+        if (!File.Exists(filePath)) File.WriteAllText(filePath, header + Environment.NewLine, utf8Bom);
 
         while (true)
         {

@@ -64,12 +64,11 @@ public class ChannelTests
         a.Until("P_3", "image=(255,255,255,255)");
         Assert.DoesNotContain(",3.00) width", Sub(a.Line("D_1"), "Edge_3"));
         c.Until("D_1", "D_1 x=0.00 y=1.00");
-        a.Do("wait 0.4", "click P_2 left 2", "wait 0.4", "click P_2 left 2");
-        c.Until("D_3", "D_3 x=");
-        c.Do("wait 1", "choose ChannelLimitDropdown 0", "click D_1 left 2", "wait 1", "click D_2 left 2", "wait 1", "click D_3 left 2", "wait 1");
-        var shown = c.Wait(d => Block(d, "D_2").Contains("y=-1.00"));
-        Assert.Contains("y=-1.00", Block(shown, "D_1").Split('\n')[0]);
-        Assert.Contains("y=1.00", Block(shown, "D_3").Split('\n')[0]);
+        a.Do("wait 0.4", "click P_2 left 2");
+        c.Until("D_2", "D_2 x=");
+        c.Do("wait 1", "choose ChannelLimitDropdown 0", "click D_1 left 2", "wait 1", "click D_2 left 2", "wait 1");
+        var shown = c.Wait(d => Block(d, "D_1").Contains("y=-1.00"));
+        Assert.Contains("y=1.00", Block(shown, "D_2").Split('\n')[0]);
         c.Do("click D_1 left 2");
         c.Until("D_1", "y=1.00");
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using Xunit;
 using static Client;
 
@@ -111,6 +112,10 @@ public class PlayerTests
         a.Do("wait 0.6");
         Assert.Contains("P_1 x=8.00 y=-3.00 scale=1.00", a.Line("P_1"));
         foreach (var clip in new[] { "seHold", "seDrag", "seRelease" }) Assert.Contains("PlayOneShot P_1/Audio " + clip, a.Log);
+        int holds = Regex.Matches(a.Log, "seHold").Count;
+        a.Do("click P_1", "wait 0.4", "drag P_1 8", "wait 0.6");
+        a.Show();
+        Assert.Equal(holds + 1, Regex.Matches(a.Log, "seHold").Count);
     }
 
     [Fact]
@@ -124,6 +129,13 @@ public class PlayerTests
         a.Until("P_1", "SpeakingRing");
         var p1 = b.Until("P_1", l => l != null && l.Contains("SpeakingRing") && Num(l, "volume") > 0);
         Assert.Equal(0.11f, Num(p1, "volume"), 2);
+        a.Do("click P_2 left 2");
+        b.Until("D_2", "D_2 x=");
+        b.Do("wait 1", "drag D_1 6", "wait 1", "drag D_2 -6", "wait 1");
+        b.Until("P_1", "pan=1.00");
+        a.Do("click D_2 right");
+        b.Until("P_1", "pan=-1.00");
+        a.Do("wait 0.4", "click D_1 right");
         a.Do("mic 0");
         b.Until("P_1", l => !l.Contains("SpeakingRing"));
         a.Until("LevelMeter", "value=0.00");
@@ -150,9 +162,9 @@ public class PlayerTests
         b.Until("D_2", "D_2 x=");
         a.Do("keys LeftShift", "click P_2 left 2", "keys");
         b.Until("D_3", l => l != null && Sub(l, "InnerCircle").Contains("image=(0,0,0,255)"));
-        a.Do("choose ChannelLimitDropdown 0");
-        b.Until("ChannelLimitDropdown", "option=0");
-        b.Do("click P_1 left 2");
+        a.Do("choose ChannelLimitDropdown 1");
+        b.Until("ChannelLimitDropdown", "option=1");
+        b.Do("click D_1 left 2", "wait 0.5", "click P_1 left 2");
         b.WaitLog("多重参与制限により新しい対話場を生成できません");
         Assert.Null(a.Line("D_4"));
     }

@@ -115,6 +115,12 @@ public class SystemTests
         Assert.Contains(",Taro  Yamada,# 2,", Encoding.UTF8.GetString(names));
         System.Threading.Thread.Sleep(1500);
         Assert.Equal(rows.Length, File.ReadAllLines(Path.Combine(dir, "d_1.csv")).Length);
+        int nameRows = File.ReadAllLines(Path.Combine(dir, "playername.csv")).Length;
+        a.Do("press CsvLoggingButton", "wait 0.5", "press CsvLoggingButton");
+        a.Show();
+        var again = File.ReadAllLines(Path.Combine(dir, "d_1.csv"));
+        Assert.Equal(rows, again[..rows.Length]);
+        Assert.True(again.Length > rows.Length && File.ReadAllLines(Path.Combine(dir, "playername.csv")).Length > nameRows);
     }
 
     [Fact]
