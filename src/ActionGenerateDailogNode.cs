@@ -72,7 +72,7 @@ public class ActionGenerateDailogNode : MonoBehaviourPun
     public void Run(bool isSecretChannel)
     {
         int localPlayerID = PhotonNetwork.LocalPlayer.ActorNumber;
-        int creatorID; // 生成した人
+        int addresseeID = this.photonView.Owner.ActorNumber; // クリックされたプレイヤーノードの持ち主
 
         if (GetJoinedChannelCount(localPlayerID) >= Parameter.joinableChannelLimit)
         {
@@ -80,20 +80,17 @@ public class ActionGenerateDailogNode : MonoBehaviourPun
             return;
         }
 
-        localPlayerID = PhotonNetwork.LocalPlayer.ActorNumber;
-        creatorID = this.photonView.Owner.ActorNumber;
-
         if (IsUnderDisplayLimit())
         {
             // MasterClientが処理する。競合処理を防ぐため
             if (PhotonNetwork.IsMasterClient)
             {
-                GenerateDialogNode(localPlayerID, creatorID, isSecretChannel);
+                GenerateDialogNode(localPlayerID, addresseeID, isSecretChannel);
             }
             else
             {
                 photonView.RPC(nameof(RequestGenerateDialogNode), PhotonNetwork.MasterClient, localPlayerID,
-                    creatorID, isSecretChannel);
+                    addresseeID, isSecretChannel);
             }
         }
     }
