@@ -112,18 +112,18 @@ public class ActionGenerateDailogNode : MonoBehaviourPun
 
     private int CountDialogNode()
     {
-        int displayDialogNodeCount = 0;
+        int dialogNodeCount = 0;
 
         foreach (Transform dialogNode in LineMT.transform)
         {
-            displayDialogNodeCount++;
+            dialogNodeCount++;
         }
 
         foreach (Transform dialogNode in LineMB.transform)
         {
-            displayDialogNodeCount++;
+            dialogNodeCount++;
         }
 
-        return displayDialogNodeCount;
+        return dialogNodeCount;
     }
 }

@@ -64,14 +64,14 @@ public class PlayerNodeClickHandler : MonoBehaviour, IPointerClickHandler
     {
         Debug.Log(gameObject.name + " OnDoubleClickLeft");
 
-        bool IsKeepTargetPosition = false;
+        bool isSecretChannel = false;
         // Shiftが押されているかチェック
         if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
         {
-            IsKeepTargetPosition = true;
+            isSecretChannel = true;
         }
 
-        actionGenerateDailogNode?.Run(IsKeepTargetPosition);
+        actionGenerateDailogNode?.Run(isSecretChannel);
     }
     private void OnDoubleClickRight()
     {
