@@ -40,7 +40,7 @@ public class ActionAdjustEngagement : MonoBehaviourPun, IPunInstantiateMagicCall
         }
 
         // 数値処理
-        // 対話ノードの y 値(熱意度)を計算
+        // 対話ノードの x 座標から熱意度を計算
         float engagement = CalcEngagement(transform.localPosition.x);
 
         photonView.RPC(nameof(Adjust), RpcTarget.All, playerID, dialogID, engagement);
@@ -85,14 +85,14 @@ public class ActionAdjustEngagement : MonoBehaviourPun, IPunInstantiateMagicCall
     }
 
     // 最も興味のあるチャンネルを返す関数
-    private int GetMostInterestingChannel(int localPlayerID)
+    private int GetMostInterestingChannel(int playerID)
     {
         int mostInterestID = 0; // １番のチャンネルはデフォで参加
         float mostInterestIDEngagement = 0;
 
         for (int i = 0; i < Parameter.engagement.GetLength(1); i++)
         {
-            float currentEngagement = Parameter.engagement[localPlayerID, i];
+            float currentEngagement = Parameter.engagement[playerID, i];
             if (currentEngagement > mostInterestIDEngagement)
             {
                 mostInterestIDEngagement = currentEngagement;

@@ -99,19 +99,19 @@ public class ActionJoinChannel : MonoBehaviourPun, IPunInstantiateMagicCallback
 
     public void Run()
     {
-        int J = GetJoinedChannelCount(localPlayerID);
-        int P = GetJoinedPlayerCount(dialogID);
-        float E = Parameter.engagement[localPlayerID, dialogID];
+        int joinedChannelCount = GetJoinedChannelCount(localPlayerID);
+        int joinedPlayerCount = GetJoinedPlayerCount(dialogID);
+        float engagement = Parameter.engagement[localPlayerID, dialogID];
 
-        if (J >= Parameter.joinableChannelLimit || P >= Parameter.joinablePlayerLimitPerChannel)
+        if (joinedChannelCount >= Parameter.joinableChannelLimit || joinedPlayerCount >= Parameter.joinablePlayerLimitPerChannel)
         {
-            if (E == 0)
+            if (engagement == 0)
             {
                 return;
             }
         }
 
-        if (E == 0)
+        if (engagement == 0)
         {
             photonView.RPC(nameof(JoinLeave), RpcTarget.All, localPlayerID, dialogID, Parameter.engagementInit);
         }
@@ -163,14 +163,14 @@ public class ActionJoinChannel : MonoBehaviourPun, IPunInstantiateMagicCallback
     }
 
     // 最も興味のあるチャンネルを返す関数
-    private int GetMostInterestingChannel(int localPlayerID)
+    private int GetMostInterestingChannel(int playerID)
     {
         int mostInterestID = 0; // １番のチャンネルはデフォで参加
         float mostInterestIDEngagement = 0;
 
         for (int i = 0; i < Parameter.engagement.GetLength(1); i++)
         {
-            float currentEngagement = Parameter.engagement[localPlayerID, i];
+            float currentEngagement = Parameter.engagement[playerID, i];
             if (currentEngagement > mostInterestIDEngagement)
             {
                 mostInterestIDEngagement = currentEngagement;
