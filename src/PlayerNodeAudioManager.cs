@@ -114,8 +114,7 @@ public class PlayerNodeAudioManager : MonoBehaviourPun
 
     private float CalcRecorderVolume(float amplitude)
     {
-        float ret = Mathf.Clamp01(Mathf.Sqrt(amplitude) * 3f);
-        return ret;
+        return Mathf.Clamp01(Mathf.Sqrt(amplitude) * 3f);
     }
 
     private void CheckSpeakingStatus(float volume)
@@ -183,7 +182,7 @@ public class PlayerNodeAudioManager : MonoBehaviourPun
         {
             if (localX < 0)
             {
-                ret = toMiddleLength * -1;
+                ret = -toMiddleLength;
             }
             else
             {
@@ -194,11 +193,11 @@ public class PlayerNodeAudioManager : MonoBehaviourPun
         {
             if (localX < 0)
             {
-                ret = -1 * 1;
+                ret = -1;
             }
             else
             {
-                ret = 1 * 1;
+                ret = 1;
             }
         }
 
@@ -213,9 +212,9 @@ public class PlayerNodeAudioManager : MonoBehaviourPun
     private float CalcVolume(int dialogID)
     {
         float engagement = Parameter.engagement[localPlayerID, dialogID];
-        float max = Parameter.volumeMaxm - Parameter.volumeMinm;
+        float range = Parameter.volumeMaxm - Parameter.volumeMinm;
         float min = Parameter.volumeMinm;
-        float clampVolume = Mathf.Clamp(max * engagement + min, 0f, 1f);
+        float clampVolume = Mathf.Clamp(range * engagement + min, 0f, 1f);
         float threshold = Parameter.volumeMaxmThreshold;
         float ret;
         if (clampVolume <= threshold)
