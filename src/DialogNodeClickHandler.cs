@@ -34,7 +34,7 @@ public class DialogNodeClickHandler : MonoBehaviour, IPointerClickHandler
         // ダブルクリック
         if (nowTime - lastClickTime <= Parameter.doubleClickTime)
         {
-            // 左クラック
+            // 左クリック
             if (eventData.button == PointerEventData.InputButton.Left)
             {
                 OnDoubleClickLeft();

@@ -59,12 +59,12 @@ public class DialogNodePositionManager : MonoBehaviourPun, IPunInstantiateMagicC
     {
         //フィールド開放 OnChannelPropertiesChanged で Join をしてから InstantiationData による Spawn
         //エンゲージメントさえ出来てない時に音鳴らしても分からないので消した
-        float tmp = Parameter.volumeSizeSE;
+        float volumeSizeSE = Parameter.volumeSizeSE;
         Parameter.volumeSizeSE = 0;
         OnMouseDown();
         OnMouseDrag();
         OnMouseUp();
-        Parameter.volumeSizeSE = tmp;
+        Parameter.volumeSizeSE = volumeSizeSE;
     }
 
     private void SetDialogNodePositionOnJoin()

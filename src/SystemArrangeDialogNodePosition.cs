@@ -19,14 +19,14 @@ public class SystemArrangeDialogNodePosition : MonoBehaviour
     void Update()
     {
         // 子ノード数チェック
-        int i = 0;
-        int countMT = 0; 
+        int currentCountAll = 0;
+        int currentCountMT = 0;
         foreach (Transform child in lineMT)
         {
             if (child.gameObject.activeSelf)
             {
-                i ++;
-                countMT++;
+                currentCountAll++;
+                currentCountMT++;
             }
 
         }
@@ -34,11 +34,9 @@ public class SystemArrangeDialogNodePosition : MonoBehaviour
         {
             if (child.gameObject.activeSelf)
             {
-                i ++;
+                currentCountAll++;
             }
         }
-        int currentCountAll = i;
-        int currentCountMT = countMT;
         int currentArrangeMode = Parameter.dialogNodeArrangeMode;
         
         // 変化を検知したら遅延Invoke
